@@ -213,7 +213,7 @@ namespace Costura
 
             if (subscribe)
             {
-                // We don't need to manually attach to the currentdomain, Fody adds a hook into the module initializer for us.
+                // ModuleInitializer.Initialize calls Attach from the module initializer, so no caller needs to attach to the current domain by hand.
                 var currentDomain = AppDomain.CurrentDomain;
                 currentDomain.AssemblyResolve += ResolveAssembly;
             }
