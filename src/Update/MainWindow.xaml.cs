@@ -512,6 +512,7 @@ namespace Update
             const int MAX_RETRIES = 3;
             int retryCount = 0;
             bool downloadSuccess = false;
+            long downloadedBeforeFile = downloadedBytes;
             
             StatusText.Text = $"Обновление: {Path.GetFileName(file.path)}";
             
@@ -631,6 +632,9 @@ namespace Update
                 }
                 catch (Exception ex)
                 {
+                    // Bytes of the failed attempt are not counted, so the next attempt starts from
+                    // the same overall progress.
+                    downloadedBytes = downloadedBeforeFile;
                     retryCount++;
                     
                     if (retryCount >= MAX_RETRIES)
