@@ -50,7 +50,7 @@ namespace Update
         /// </summary>
         private string UPDATE_URL;
         private const string UPDATE_LIST_FILE = "update_list.json";
-        private string CurrentExecutablePath => Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+        private string CurrentExecutableDirectory => Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
         private HttpClient httpClient;
         private UpdateListData updateList;
         private long totalBytes = 0;
@@ -280,7 +280,7 @@ namespace Update
             string currentExePath = Process.GetCurrentProcess().MainModule.FileName;
             string currentUpdateHash = await CalculateFileHashAsync(currentExePath);
             
-            string launcherPath = Path.Combine(CurrentExecutablePath, LAUNCHER_EXE_NAME);
+            string launcherPath = Path.Combine(CurrentExecutableDirectory, LAUNCHER_EXE_NAME);
             string currentLauncherHash = File.Exists(launcherPath) ? 
                 await CalculateFileHashAsync(launcherPath) : string.Empty;
             
@@ -314,7 +314,7 @@ namespace Update
                     continue;
                 }
 
-                string filePath = Path.Combine(CurrentExecutablePath, file.path);
+                string filePath = Path.Combine(CurrentExecutableDirectory, file.path);
                 
                 // Rooted paths and paths that climb out of the executable's folder are skipped
                 // silently. PerformUpdateAsync applies the same check, so such entries are neither
@@ -328,7 +328,7 @@ namespace Update
                     // The folder created here lies under the parent of the executable's folder.
                     // The file's own folder beside the executable is created by UpdateFileAsync
                     // just before writing.
-                    string rootDir = Directory.GetParent(CurrentExecutablePath)?.FullName;
+                    string rootDir = Directory.GetParent(CurrentExecutableDirectory)?.FullName;
                     if (rootDir != null)
                     {
                         string parentFilePath = Path.Combine(rootDir, file.path);
@@ -398,7 +398,7 @@ namespace Update
                 
                 if (Path.GetFileName(file.path).Equals(LAUNCHER_EXE_NAME, StringComparison.OrdinalIgnoreCase))
                 {
-                    string launcherPath = Path.Combine(CurrentExecutablePath, file.path);
+                    string launcherPath = Path.Combine(CurrentExecutableDirectory, file.path);
                     if (File.Exists(launcherPath))
                     {
                         string launcherHash = await CalculateFileHashAsync(launcherPath);
@@ -483,7 +483,7 @@ namespace Update
                 if (Path.IsPathRooted(relativePath))
                     return false;
 
-                string baseDir = Path.GetFullPath(CurrentExecutablePath);
+                string baseDir = Path.GetFullPath(CurrentExecutableDirectory);
                 if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     baseDir += Path.DirectorySeparatorChar;
 
@@ -613,7 +613,7 @@ namespace Update
                     // still counts as successful.
                     if (localFilePath.Contains("_new") && File.Exists(localFilePath))
                     {
-                        string originalPath = Path.Combine(CurrentExecutablePath, file.path);
+                        string originalPath = Path.Combine(CurrentExecutableDirectory, file.path);
                         if (!localFilePath.Equals(originalPath, StringComparison.OrdinalIgnoreCase))
                         {
                             try
@@ -695,11 +695,11 @@ namespace Update
             {
                 StatusText.Text = "Запуск лаунчера...";
                 
-                string launcherPath = Path.Combine(CurrentExecutablePath, LAUNCHER_EXE_NAME);
+                string launcherPath = Path.Combine(CurrentExecutableDirectory, LAUNCHER_EXE_NAME);
                 
                 if (!File.Exists(launcherPath))
                 {
-                    string? parentDir = Directory.GetParent(CurrentExecutablePath)?.FullName;
+                    string? parentDir = Directory.GetParent(CurrentExecutableDirectory)?.FullName;
                     if (parentDir != null)
                     {
                         launcherPath = Path.Combine(parentDir, LAUNCHER_EXE_NAME);
@@ -728,7 +728,7 @@ namespace Update
                 else
                 {
                     MessageBox.Show(
-                        $"Не удалось найти файл лаунчера: {LAUNCHER_EXE_NAME}. Проверьте расположение файла в папке {CurrentExecutablePath}",
+                        $"Не удалось найти файл лаунчера: {LAUNCHER_EXE_NAME}. Проверьте расположение файла в папке {CurrentExecutableDirectory}",
                         "Ошибка запуска",
                         MessageBoxButton.OK,
                         MessageBoxImage.Warning);
