@@ -297,8 +297,7 @@ namespace Update
                 {
                     if (!currentUpdateHash.Equals(file.hash, StringComparison.OrdinalIgnoreCase))
                     {
-                        string currentFilePath = Process.GetCurrentProcess().MainModule.FileName;
-                        totalBytes += new System.IO.FileInfo(currentFilePath).Length;
+                        totalBytes += new System.IO.FileInfo(currentExePath).Length;
                     }
                     continue;
                 }
@@ -314,12 +313,10 @@ namespace Update
                     continue;
                 }
 
-                string filePath = Path.Combine(CurrentExecutableDirectory, file.path);
-                
                 // Rooted paths and paths that climb out of the executable's folder are skipped
                 // silently. PerformUpdateAsync applies the same check, so such entries are neither
                 // counted nor downloaded.
-                if (!TryGetLocalPath(file.path, out filePath))
+                if (!TryGetLocalPath(file.path, out string filePath))
                     continue;
 
                 string directory = Path.GetDirectoryName(filePath);
