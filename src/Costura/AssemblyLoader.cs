@@ -88,22 +88,22 @@ namespace Costura
 
         static Stream LoadStream(string fullName)
         {
-            var a = Assembly.GetExecutingAssembly();
+            var executingAssembly = Assembly.GetExecutingAssembly();
 
             // Entries ending in .compressed are inflated into memory, which gives ReadStream a
             // seekable stream with a known Length.
             if (fullName.EndsWith(".compressed"))
             {
-                using var resource = a.GetManifestResourceStream(fullName);
-                using var gzip = new DeflateStream(resource, CompressionMode.Decompress);
+                using var resource = executingAssembly.GetManifestResourceStream(fullName);
+                using var deflateStream = new DeflateStream(resource, CompressionMode.Decompress);
                 var memStream = new MemoryStream();
-                CopyTo(gzip, memStream);
+                CopyTo(deflateStream, memStream);
                 memStream.Position = 0;
 
                 return memStream;
             }
 
-            return a.GetManifestResourceStream(fullName);
+            return executingAssembly.GetManifestResourceStream(fullName);
         }
 
         static Stream LoadStream(Dictionary<string, string> resourceNames, string name)
